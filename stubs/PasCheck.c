@@ -73,7 +73,8 @@ int getActivateInfo(struct ActivateInfo *activateInfo)
     if (file != NULL)
         fclose(file);
     memset(activateInfo, 0, sizeof *activateInfo);
-    line[read ? strcspn(line, "\r\n") : 0] = '\0';
+    if (read)
+        line[strcspn(line, "\r\n")] = '\0';
     if (!read || line[0] == '\0')
         return ERROR_QUERY_MACHINECODE;
     activateInfo->machineCode = strdup(line);
